@@ -260,6 +260,8 @@ namespace QTToolBar2NameSpace
 			this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
 			this.CancelButton = this.buttonAbort;
+			// Abort only asks the search to stop; the form closes itself once the search has ended.
+			this.buttonAbort.DialogResult = System.Windows.Forms.DialogResult.None;
 			this.ClientSize = new System.Drawing.Size(316, 133);
 			this.ControlBox = false;
 			this.Controls.Add(this.buttonAbort);

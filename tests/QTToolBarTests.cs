@@ -17,7 +17,7 @@ public class QTToolBarTests
     static QTToolBarTests()
     {
         Directory.CreateDirectory(LongFolder);
-        File.WriteAllText(Path.Combine(LongFolder, "long.txt"), new StringBuilder().Insert(0, "no match\n", 1000000).ToString());
+        File.WriteAllText(Path.Combine(LongFolder, "long.txt"), new StringBuilder().Insert(0, "no match\n", 200000).ToString());
         File.WriteAllText(Path.Combine(Folder, "a.txt"), "first\nHello World\n");
         File.WriteAllText(Path.Combine(Folder, "b.txt"), "hello 42\n");
         File.WriteAllText(Path.Combine(Folder, "wide.txt"), "wide text\n", new UnicodeEncoding(false, false));

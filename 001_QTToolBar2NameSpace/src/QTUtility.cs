@@ -82,6 +82,7 @@ namespace QTToolBar2NameSpace
 			RegistryKey reg2 = reg.CreateSubKey("Recent");
 			foreach (string name in reg2.GetValueNames())
 				ACSource.Add((string)reg2.GetValue(name));
+			reg2.Close();
 
 			RegistryKey reg3, reg4;
 			// The first key found wins, so 1 is chosen over 2 when both exist.
@@ -120,19 +121,27 @@ namespace QTToolBar2NameSpace
 			if (DesktopSearchInstalled == 1) {
 				RegistryKey reg;
 				if ((reg = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\MSN Apps\DS")) != null) {
-					string path;
-					if ((path = (string)reg.GetValue("InstallDir")) != null)
-						Process.Start(path + "\\WindowsSearch.exe", "/url search:" + str);
-					reg.Close();
+					try {
+						string path;
+						if ((path = (string)reg.GetValue("InstallDir")) != null)
+							Process.Start(path + "\\WindowsSearch.exe", "/url search:" + str);
+					}
+					finally {
+						reg.Close();
+					}
 				}
 			}
 			else if (DesktopSearchInstalled == 2) {
 				RegistryKey reg;
 				if ((reg = Registry.CurrentUser.OpenSubKey(@"Software\Google\Google Desktop\API")) != null) {
-					string path;
-					if ((path = (string)reg.GetValue("search_url")) != null)
-						Process.Start(path + HttpUtility.UrlEncode(str));
-					reg.Close();
+					try {
+						string path;
+						if ((path = (string)reg.GetValue("search_url")) != null)
+							Process.Start(path + HttpUtility.UrlEncode(str));
+					}
+					finally {
+						reg.Close();
+					}
 				}
 			}
 		}

@@ -38,7 +38,7 @@ namespace DirectoryAnalyzer {
 
         public string GetKey(string path) {
             string key;
-            GetImage(path, out key);
+            GetImage(path, out key).Dispose();
             return key;
         }
 

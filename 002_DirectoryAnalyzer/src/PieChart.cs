@@ -223,8 +223,8 @@ namespace DirectoryAnalyzer {
                             g.FillRectangle(sb, 0, titleY + 6, 12, 12); // 色块
                         using (Pen pen = new Pen(Color.Black))
                             g.DrawRectangle(pen, 0, titleY + 6, 12, 12); // 描边
-                        g.DrawImage(imageListManager.GetImage(sap.Path)
-                            , new Rectangle(24, titleY + 6, 16, 16)); // 文件图标
+                        using (Image icon = imageListManager.GetImage(sap.Path))
+                            g.DrawImage(icon, new Rectangle(24, titleY + 6, 16, 16)); // 文件图标
                     }
                 }
                 // 第九个标题为others

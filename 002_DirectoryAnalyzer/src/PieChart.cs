@@ -219,7 +219,7 @@ namespace DirectoryAnalyzer {
                         arrLegendLabels[i * 2].Height = fntHeight;
                         arrLegendLabels[i * 2 + 1].Height = fntHeight;
 
-                        using (SolidBrush sb = new SolidBrush((Color)lstColorSet[i]))
+                        using (SolidBrush sb = new SolidBrush(lstColorSet[i]))
                             g.FillRectangle(sb, 0, titleY + 6, 12, 12); // 色块
                         using (Pen pen = new Pen(Color.Black))
                             g.DrawRectangle(pen, 0, titleY + 6, 12, 12); // 描边
@@ -282,7 +282,7 @@ namespace DirectoryAnalyzer {
                     // Slices of 0.36 degrees (0.1%) or less are skipped and left to the "Others"
                     // fill, since sumAngle is not advanced for them.
                     if (lstAngles[i] > 0.36) { // > 0.1%
-                        using (SolidBrush sb = new SolidBrush((Color)lstColorSet[i])) {
+                        using (SolidBrush sb = new SolidBrush(lstColorSet[i])) {
                             g.FillPie(sb, rect, sumAngle - 90, lstAngles[i]); // 起始边为Y负半轴（-90度）
 
                             // Only slices over 1% get hit-test paths. Path index k lines up with

@@ -152,7 +152,7 @@ namespace QTToolBar2NameSpace
 
 		#region EventHandler
 
-		private void WholeRetrieval_Shown(object sender, EventArgs e)
+		private void FullTextRetrieval_Shown(object sender, EventArgs e)
 		{
 			backgroundWorker1.RunWorkerAsync();
 		}
@@ -275,7 +275,7 @@ namespace QTToolBar2NameSpace
 			this.ShowInTaskbar = false;
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
 			this.Text = "Full text retrieval";
-			this.Shown += new System.EventHandler(this.WholeRetrieval_Shown);
+			this.Shown += new System.EventHandler(this.FullTextRetrieval_Shown);
 			this.ResumeLayout(false);
 		}
 		#endregion

@@ -97,7 +97,7 @@ namespace QTToolBar2NameSpace
 			reg.Close();
 		}
 
-		#region Confing
+		#region Config
 
 		/// <summary>
 		/// True only when every bit of value is set in the byte at index (0 to 3). A value of 0 is
